@@ -1,4 +1,5 @@
 using BepInEx.Configuration;
+using Jotunn.Configs;
 using System;
 using System.Globalization;
 using System.Linq;
