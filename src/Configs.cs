@@ -45,7 +45,7 @@ namespace PerPlayerDifficulty
             // Turns a snake_case name into the shown key, e.g. "enable_debug_logs" becomes "Enable
             // Debug Logs". Saved values are stored under this key, so changing the name passed in
             // loses existing settings.
-            key = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(key.Replace('_', ' ').ToLower());
+            key = CultureInfo.InvariantCulture.TextInfo.ToTitleCase(key.Replace('_', ' ').ToLowerInvariant());
             if (unit != null)
             {
                 key = key + string.Format(" ({0})", unit);

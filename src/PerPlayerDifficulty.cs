@@ -42,7 +42,7 @@ namespace PerPlayerDifficulty
         /// <summary>
         /// Rebuilds the table from scratch, all or nothing: one malformed or non-positive entry
         /// clears the whole table, so no player gets modifiers. An empty setting leaves it empty. A
-        /// repeated name makes Add throw, leaving earlier entries in place.
+        /// repeated name keeps its last entry.
         /// </summary>
         public static void UpdatePlayerDifficultySettings()
         {
@@ -90,7 +90,7 @@ namespace PerPlayerDifficulty
                 }
 
                 // Percent to factor: 75 becomes 0.75, 150 becomes 1.5.
-                PlayerDifficultySettings.Add(playerName, new PlayerDifficultyModifier(damageInflictedModifier / 100f, damageTakenModifier / 100f));
+                PlayerDifficultySettings[playerName] = new PlayerDifficultyModifier(damageInflictedModifier / 100f, damageTakenModifier / 100f);
             }
 
             ZLog.Log("PerPlayerDifficulty: Player Difficulty Settings updated successfully.");

@@ -1,6 +1,7 @@
 using Jotunn.Configs;
 using PerPlayerDifficulty;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -15,6 +16,8 @@ using Xunit;
 public class PluginTests : IDisposable
 {
     private readonly TextWriter console = Console.Out;
+
+    private readonly CultureInfo culture = CultureInfo.CurrentCulture;
 
     private readonly StringWriter log = new StringWriter();
 
@@ -40,6 +43,7 @@ public class PluginTests : IDisposable
         if (plugin != null)
             Call("OnDestroy");
         Console.SetOut(console);
+        CultureInfo.CurrentCulture = culture;
     }
 
     private void Load(string settings)
@@ -67,15 +71,16 @@ public class PluginTests : IDisposable
     [Fact]
     public void LoadingReadsSavedSettingsUnderTitledKeysAndPatches()
     {
-        Load("Player Difficulty Settings = Bjorn:75:150");
-        Assert.Equal(67.5f, Hit(bjorn, monster));
+        CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
+        Load("Player Damage Inflicted After Reductions = false\nPlayer Difficulty Settings = Bjorn:75:150");
+        Assert.Equal(65f, Hit(bjorn, monster));
         Assert.Equal("Damage Bonus (%)", Configs.GenerateConfigKey("damage_bonus", "%"));
     }
 
     [Fact]
     public void PlayerListIsTrimmedAndTurnedIntoFactors()
     {
-        Load("Player Difficulty Settings = Bjorn : 75 : 150 , Friend:100:50:ignored");
+        Load("Player Difficulty Settings = Bjorn:50:50, Bjorn : 75 : 150 , Friend:100:50:ignored");
         Assert.Equal(new[] { "Bjorn", "Friend" }, PerPlayerDifficulty.PerPlayerDifficulty.PlayerDifficultySettings.Keys.ToArray());
         Assert.Equal(0.75f, PerPlayerDifficulty.PerPlayerDifficulty.PlayerDifficultySettings["Bjorn"].DamageInflictedModifier);
         Assert.Equal(0.5f, PerPlayerDifficulty.PerPlayerDifficulty.PlayerDifficultySettings["Friend"].DamageTakenModifier);
